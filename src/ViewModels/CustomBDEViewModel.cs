@@ -1,5 +1,6 @@
 using zendavio.time.Data;
 using zendavio.time.Models;
+using zendavio.time.Views;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
@@ -50,7 +51,7 @@ namespace zendavio.time.ViewModels
         }
         private async void OpenConfirmationPage(string task)
         {
-            await Shell.Current.GoToAsync($"{nameof(BDEClockPage)}?{nameof(BDEClockPage.Param)}={task}");
+            await Shell.Current.GoToAsync($"{nameof(BDEClockPage)}?{nameof(BDEClockViewModel.Param)}={task}");
         }
 
         public string BDETaskButtonImage

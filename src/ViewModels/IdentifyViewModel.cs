@@ -1,7 +1,7 @@
 using zendavio.time.Data;
 using zendavio.time.Models;
 using zendavio.time.Mqtt;
-using zendavio.time.Mqtt.Handler;
+using static zendavio.time.Mqtt.Handler;
 using System.ComponentModel;
 
 namespace zendavio.time.ViewModels

@@ -1,5 +1,5 @@
 using zendavio.time.Mqtt;
-using zendavio.time.Mqtt.Handler;
+using static zendavio.time.Mqtt.Handler;
 using zendavio.time.Models;
 using System.ComponentModel;
 

@@ -1,6 +1,6 @@
 using zendavio.time.Models;
 using zendavio.time.Mqtt;
-using zendavio.time.Mqtt.Handler;
+using static zendavio.time.Mqtt.Handler;
 using zendavio.time.Data;
 using System.ComponentModel;
 using Newtonsoft.Json;

@@ -113,12 +113,12 @@ namespace zendavio.time.ViewModels
                 var status = mqttConnection.SendStatusToggle(new RequestStatus(SelectedAbsentReason));
                 switch (status.RequestState)
                 {
-                    case SendResponse.State.Success:
+                    case SendResponse.State.SendSuccess:
                         Headline = Resources.Languages.Languages.clockFeedbackOnline ?? "";
                         pop = new System.Threading.Timer(this.HandleResponse, null, 3000, 0);
                         break;
-                    case SendResponse.State.NotConnected:
-                    case SendResponse.State.Timeout:
+                    case SendResponse.State.ConnectionError:
+                    case SendResponse.State.SendError:
                         this.SaveItToDB();
                         break;
                     default:

@@ -1,6 +1,6 @@
 using CommunityToolkit.Maui.Views;
 using zendavio.time.Mqtt;
-using zendavio.time.Mqtt.Handler;
+using static zendavio.time.Mqtt.Handler;
 using zendavio.time.ViewModels;
 
 namespace zendavio.time.Views.CustomControl;

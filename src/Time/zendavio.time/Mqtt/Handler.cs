@@ -54,12 +54,12 @@ public class Handler : INotifyPropertyChanged
     public Handler()
     {
         brokerPort = 8854;
-        ips = new List<string> { "203.0.113.10", "203.0.113.11", "203.0.113.12" };
+        ips = Environment.GetEnvironmentVariable("ZENDAVIO_BROKER") is { Length: > 0 } broker ? new List<string> { broker } : new List<string> { "203.0.113.10", "203.0.113.11", "203.0.113.12" };
         uID = new Guid().ToString();
         customerID = "0000";
         clientPassword = "<MQTT_PASSWORD>";
         clientUsername = "mqttuser";
-        remoteCertificateFingerprintArray = new string[] { "7CB1A12546BE31CABA265EB771E3EB1CC6F77980F4636268598322FD88EA23E1" };
+        remoteCertificateFingerprintArray = new string[] { Environment.GetEnvironmentVariable("ZENDAVIO_BROKER_FINGERPRINT") is { Length: > 0 } fingerprint ? fingerprint : "7CB1A12546BE31CABA265EB771E3EB1CC6F77980F4636268598322FD88EA23E1" };
         mqttMessageReceiver = new MessageReceiver();
         tdb = new TimeDatabase();
         MqttClientConnectionState = MqttClientConnectionStateEnum.Undefined;

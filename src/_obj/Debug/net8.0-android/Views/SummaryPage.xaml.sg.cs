@@ -257,11 +257,11 @@ namespace zendavio.time.Views
             ViewCell CreateBookingCell(double? fontSize)
             {
                 var number = new Label { HorizontalTextAlignment = TextAlignment.Start, VerticalOptions = LayoutOptions.Center };
-                number.SetBinding(Label.TextProperty, new Binding("PP"));
+                number.SetBinding(Label.TextProperty, new Binding("Time"));
                 Grid.SetColumn(number, 0);
 
                 var description = new Label { HorizontalTextAlignment = TextAlignment.End, VerticalOptions = LayoutOptions.Center };
-                description.SetBinding(Label.TextProperty, new Binding("Description"));
+                description.SetBinding(Label.TextProperty, new Binding("TypeDeclaration"));
                 Grid.SetColumn(description, 1);
 
                 if (fontSize.HasValue)
@@ -287,6 +287,10 @@ namespace zendavio.time.Views
                     Children = { number, description, separator }
                 };
                 content.SetBinding(View.MarginProperty, new Binding("BP") { Converter = new BooleanToThicknessConverter() });
+                var commentTap = new TapGestureRecognizer();
+                commentTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("DisplayComment"));
+                content.GestureRecognizers.Add(commentTap);
+                content.SetBinding(VisualElement.IsEnabledProperty, new Binding("HasComment"));
 
                 return new ViewCell
                 {

@@ -1,0 +1,9 @@
+namespace zendavio.time.Views;
+
+public partial class CheckPage : ContentPage
+{
+    public CheckPage()
+    {
+        InitializeComponent();
+    }
+}
