@@ -22,6 +22,7 @@ public sealed class BackendHost : IAsyncDisposable
     private readonly List<Booking> bookings = new();
     private readonly SemaphoreSlim gate = new(1, 1);
     private MqttServer server;
+    private string statePath;
     private int lastId;
 
     private BackendHost(TextWriter log, List<Employee> employees)
@@ -38,6 +39,7 @@ public sealed class BackendHost : IAsyncDisposable
     {
         var data = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "employees.json"));
         var host = new BackendHost(log, JsonConvert.DeserializeObject<List<Employee>>(data));
+        host.Load(Path.Combine(folder, "state.json"));
         var (broker, ca) = Certificates.LoadOrCreate(folder);
         host.Fingerprint = broker.GetCertHashString(System.Security.Cryptography.HashAlgorithmName.SHA256);
         var options = new MqttServerOptionsBuilder()
@@ -72,6 +74,13 @@ public sealed class BackendHost : IAsyncDisposable
             devices.Remove(device);
             await SendIdent(device, null);
         }
+    });
+
+    /// <summary>Closes every client's connection, as a lost network does.</summary>
+    public Task DropConnectionsAsync() => Locked(async () =>
+    {
+        foreach (var client in await server.GetClientsAsync())
+            await client.DisconnectAsync();
     });
 
     /// <summary>Publishes a ping on <c>analytics/ping/</c>.</summary>
@@ -268,6 +277,10 @@ public sealed class BackendHost : IAsyncDisposable
         try
         {
             await work();
+            File.WriteAllText(statePath, JsonConvert.SerializeObject(new
+            {
+                Devices = devices.ToDictionary(d => d.Key, d => d.Value.Token), Revoked = revoked, Received = received, Bookings = bookings
+            }));
         }
         catch (Exception e)
         {
@@ -277,6 +290,21 @@ public sealed class BackendHost : IAsyncDisposable
         {
             gate.Release();
         }
+    }
+
+    // Registered devices, revoked tokens and bookings outlive a restart, as the app's registration does.
+    private void Load(string path)
+    {
+        statePath = path;
+        if (!File.Exists(path))
+            return;
+        var state = JObject.Parse(File.ReadAllText(path));
+        foreach (var device in (JObject)state["Devices"])
+            devices[device.Key] = employees.First(e => e.Token == (string)device.Value);
+        revoked.UnionWith(state["Revoked"].ToObject<string[]>());
+        received.UnionWith(state["Received"].ToObject<string[]>());
+        bookings.AddRange(state["Bookings"].ToObject<List<Booking>>());
+        lastId = bookings.Select(b => b.ID).DefaultIfEmpty().Max();
     }
 
     private static string OneLine(string payload)
@@ -319,6 +347,6 @@ public sealed class BackendHost : IAsyncDisposable
         public int AbsentReasonId { get; set; }
         public string DeviceID { get; set; }
         public string ProjectDetails { get; set; }
-        [JsonIgnore] public string Token { get; set; }
+        public string Token { get; set; }
     }
 }

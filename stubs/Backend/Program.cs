@@ -5,7 +5,7 @@ var folder = args.Length > 0 ? args[0] : Path.Combine(Directory.GetCurrentDirect
 await using var host = await BackendHost.StartAsync(folder, Console.Out);
 Console.WriteLine($"Backend: broker on 127.0.0.1:{BackendHost.Port}, certificates in {Path.GetFullPath(folder)}");
 Console.WriteLine($"Fingerprint: {host.Fingerprint}");
-Console.WriteLine("Commands: status <customerId> <Status> | revoke <token> | ping | quit");
+Console.WriteLine("Commands: status <customerId> <Status> | revoke <token> | ping | drop | quit");
 while (Console.ReadLine() is { } line)
 {
     var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -17,8 +17,9 @@ while (Console.ReadLine() is { } line)
             break;
         case "revoke" when words.Length == 2: await host.RevokeAsync(words[1]); break;
         case "ping": await host.PingAsync(); break;
+        case "drop": await host.DropConnectionsAsync(); break;
         case "quit": return;
-        default: Console.WriteLine("Commands: status <customerId> <Status> | revoke <token> | ping | quit"); break;
+        default: Console.WriteLine("Commands: status <customerId> <Status> | revoke <token> | ping | drop | quit"); break;
     }
 }
 await Task.Delay(Timeout.Infinite); // no (more) input, e.g. started in the background: run until killed

@@ -407,6 +407,10 @@ public static class Conv
         {
             return text;
         }
+        if (type == typeof(double) && text == "Large")
+        {
+            return 22d; // named font size
+        }
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 }

@@ -80,6 +80,12 @@ static class XamlLoader
 
     static object Create(XElement element, Context context, object parent)
     {
+        if (element.Name.LocalName == "OnPlatform")
+        {
+            var target = ResolveTypeRef((string)element.Attribute(X + "TypeArguments"), element);
+            var on = element.Elements().First(e => ((string)e.Attribute("Platform")).Contains("Android"));
+            return Conv.To((string)on.Attribute("Value"), target);
+        }
         var type = ResolveType(element.Name.Namespace, element.Name.LocalName);
         if (type == null)
         {
@@ -89,12 +95,6 @@ static class XamlLoader
         if (type == typeof(string) || type == typeof(double) || type == typeof(Color))
         {
             return Conv.To(element.Value, type);
-        }
-        if (type.Name == "OnPlatform")
-        {
-            var target = ResolveTypeRef((string)element.Attribute(X + "TypeArguments"), element);
-            var on = element.Elements().First(e => ((string)e.Attribute("Platform")).Contains("Android"));
-            return Conv.To((string)on.Attribute("Value"), target);
         }
         if (type == typeof(DataTemplate))
         {

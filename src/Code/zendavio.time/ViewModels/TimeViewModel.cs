@@ -120,12 +120,10 @@ namespace zendavio.time.ViewModels
 
             SelectedAbsenceReason = null;
             SelectedAttendanceReason = null;
+            OnlineOption = false;
+            LoadReasons();
             UpdateView();
 
-            if (Online)
-            {
-                mqttConnection.SendStatusRequest();
-            }
             if (App.config.GPSAcquisition)
             {
                 App.geoLoc.GetCurrentLocation();
@@ -152,12 +150,15 @@ namespace zendavio.time.ViewModels
             if (AbsentReasons.Count == 0 && AttendanceReasons.Count == 0)
             {
                 // Reasons are stored with the configuration, which arrives before the first status.
-                var tdb = new TimeDatabase();
-                AbsentReasons = new ObservableCollection<ReasonModel>(Task.Run(async () => await tdb.GetAbsentReasons()).Result);
-                AttendanceReasons = new ObservableCollection<ReasonModel>(Task.Run(async () => await tdb.GetAttendanceReasons()).Result);
+                LoadReasons();
             }
 
             bool online = Online;
+            if (online && !OnlineOption)
+            {
+                // Coming online: the toggle needs the current status.
+                mqttConnection.SendStatusRequest();
+            }
             OnlineOption = online;
             PresentOfflineClockIn = !online;
             OnlineButtonImageSource = ClockedIn ? "uhr_orange.png" : "uhr_gruen.png";
@@ -166,6 +167,13 @@ namespace zendavio.time.ViewModels
             ShowAbsentReasons = AbsentReasons.Count > 0 && (!online || ClockedIn);
             ShowAttendanceReasons = AttendanceReasons.Count > 0 && (!online || !ClockedIn);
             AttendancePickerMargin = ShowAbsentReasons ? new Thickness(0, 0, 0, 10) : new Thickness(0, 20, 0, 10);
+        }
+
+        private void LoadReasons()
+        {
+            var tdb = new TimeDatabase();
+            AbsentReasons = new ObservableCollection<ReasonModel>(Task.Run(async () => await tdb.GetAbsentReasons()).Result);
+            AttendanceReasons = new ObservableCollection<ReasonModel>(Task.Run(async () => await tdb.GetAttendanceReasons()).Result);
         }
 
         private async void OpenClockPage(ReasonModel reason, string status)
