@@ -123,11 +123,6 @@ namespace zendavio.time.ViewModels
             OnlineOption = false;
             LoadReasons();
             UpdateView();
-
-            if (App.config.GPSAcquisition)
-            {
-                App.geoLoc.GetCurrentLocation();
-            }
         }
 
         internal void OnDisappearing()
@@ -161,6 +156,11 @@ namespace zendavio.time.ViewModels
             }
             OnlineOption = online;
             PresentOfflineClockIn = !online;
+            if (App.config.GPSAcquisition)
+            {
+                // The toggle sends the position it finds.
+                App.geoLoc.GetCurrentLocation();
+            }
             OnlineButtonImageSource = ClockedIn ? "uhr_orange.png" : "uhr_gruen.png";
 
             // Online, the picker fits the next action; offline, both actions are offered.

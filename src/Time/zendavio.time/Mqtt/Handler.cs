@@ -73,7 +73,7 @@ public class Handler : INotifyPropertyChanged
             last = id;
         }
         if (last != null) {
-            App.identity = last;
+            App.identity ??= last;
             uID = last.UniqueAppId.ToString();
             customerID = last.CustomerId.ToString();
         }
