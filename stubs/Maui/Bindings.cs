@@ -30,18 +30,13 @@ public sealed class BindableProperty
     }
 }
 
-public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
-
 public interface IValueConverter
 {
     object Convert(object value, Type targetType, object parameter, CultureInfo culture);
     object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
 }
 
-public abstract class BindingBase
-{
-    public BindingMode Mode { get; set; }
-}
+public abstract class BindingBase { }
 
 public class Binding : BindingBase
 {
@@ -107,8 +102,7 @@ sealed class BindingExpression
             watched.Clear();
         }
         var source = Source;
-        if (source == null || binding.Mode == BindingMode.OneWayToSource
-            || !Binding.TryEvaluate(source, binding.Path, out var value, Watch))
+        if (source == null || !Binding.TryEvaluate(source, binding.Path, out var value, Watch))
         {
             return;
         }
@@ -138,12 +132,9 @@ sealed class BindingExpression
 
     void OnSourceChanged(object sender, PropertyChangedEventArgs e) => Apply();
 
+    /// <summary>A value set on the target, not by the binding (the user typed or picked it), goes back to the source.</summary>
     internal void WriteBack(object value)
     {
-        if (binding.Mode is BindingMode.OneWay or BindingMode.OneTime)
-        {
-            return;
-        }
         var parts = (binding.Path ?? ".").Split('.', StringSplitOptions.RemoveEmptyEntries);
         if (parts.Length == 0 || !Binding.TryEvaluate(Source, string.Join('.', parts[..^1]), out var owner) || owner == null)
         {
