@@ -63,8 +63,7 @@ namespace Microsoft.Maui.Controls
 
     public class Brush
     {
-        public static Brush Gray => new() { Color = Colors.Gray };
-        public Color Color { get; set; }
+        public static Brush Gray => new();
     }
 
     public class Command : ICommand
@@ -84,12 +83,7 @@ namespace Microsoft.Maui.Controls
         public Command(Action<T> execute) : base(o => execute((T)o)) { }
     }
 
-    public class FocusEventArgs : EventArgs
-    {
-        public FocusEventArgs(VisualElement element, bool isFocused) => (VisualElement, IsFocused) = (element, isFocused);
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
-    }
+    public class FocusEventArgs : EventArgs { }
 
     public class TappedEventArgs : EventArgs { }
 
@@ -125,11 +119,11 @@ namespace Microsoft.Maui.Controls
 
         public bool Focus()
         {
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, new FocusEventArgs());
             return true;
         }
 
-        public void Unfocus() => Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+        public void Unfocus() => Unfocused?.Invoke(this, new FocusEventArgs());
     }
 
     public class Behavior : BindableObject { }
