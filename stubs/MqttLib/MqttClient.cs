@@ -29,6 +29,8 @@ public class MqttClient
     private readonly MqttClientTlsOptions tls;
     private Channel<Action> events;
     private volatile bool closing;
+    private readonly object sendLock = new();
+    private Task sending = Task.CompletedTask;
 
     public MqttClient(string brokerHostName, int brokerPort, bool secure, X509Certificate caCert, X509Certificate clientCert,
         MqttSslProtocols sslProtocol, RemoteCertificateValidationCallback userCertificateValidationCallback,
@@ -100,7 +102,15 @@ public class MqttClient
     {
         var m = new MqttApplicationMessageBuilder().WithTopic(topic).WithPayload(message)
             .WithQualityOfServiceLevel((MqttQualityOfServiceLevel)qosLevel).WithRetainFlag(retain).Build();
-        Task.Run(() => client.PublishAsync(m)).GetAwaiter().GetResult();
+        lock (sendLock)
+        {
+            // Hands the message on and returns; one chain keeps the messages in the order they were published.
+            sending = sending.ContinueWith(async _ =>
+            {
+                try { await client.PublishAsync(m); }
+                catch (Exception e) { Console.Error.WriteLine($"MqttLib: publishing on {topic} failed: {e.Message}"); }
+            }).Unwrap();
+        }
     }
 
     public void Subscribe(string[] topics, byte[] qosLevels)

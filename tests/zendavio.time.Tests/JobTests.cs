@@ -106,6 +106,7 @@ public class JobTests
         if (App.requestStatus.Status == nameof(RequestStatusEnum.ClockedIn))
         {
             await OnMain(() => time.ToggleTime.Execute(null));
+            await ClockPageConfirmed();
             await WaitFor(() => CurrentPage is TimePage && App.requestStatus.Status == nameof(RequestStatusEnum.ClockedOut), 10);
         }
         Assert.Equal("uhr_gruen.png", time.OnlineButtonImageSource);
@@ -116,8 +117,7 @@ public class JobTests
             time.SelectedAttendanceReason = time.AttendanceReasons.Single(r => r.ReasonTitel == "Homeoffice");
             time.ToggleTime.Execute(null);
         });
-        await WaitFor(() => CurrentPage is ClockPage);
-        Assert.Equal(clockIn, ViewModel<ClockViewModel>().Type);
+        Assert.Equal(clockIn, (await ClockPageConfirmed()).Type);
         await WaitFor(() => App.requestStatus.Status == nameof(RequestStatusEnum.ClockedIn) && BdeTab.IsEnabled);
         Assert.True(phone.Log.Contains("\"Latitude\":49.01,\"Longitude\":8.4"));
         Assert.True(phone.Log.Contains("\"ReasonId\":11,"));
@@ -125,7 +125,17 @@ public class JobTests
         await WaitFor(() => CurrentPage is TimePage && time.ShowAbsentReasons, 10);
         Assert.Equal("uhr_orange.png", time.OnlineButtonImageSource);
         await OnMain(() => time.ToggleTime.Execute(null));
+        await ClockPageConfirmed();
         await WaitFor(() => App.requestStatus.Status == nameof(RequestStatusEnum.ClockedOut) && !BdeTab.IsEnabled);
+    }
+
+    /// <summary>The clock page, once it reads that the backend confirmed the toggle (while it is still shown).</summary>
+    static async Task<ClockViewModel> ClockPageConfirmed()
+    {
+        await WaitFor(() => CurrentPage is ClockPage);
+        var clock = ViewModel<ClockViewModel>();
+        await WaitFor(() => CurrentPage is ClockPage && clock.Headline == clockConfirmed);
+        return clock;
     }
 
     [Fact]
