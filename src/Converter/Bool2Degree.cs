@@ -18,13 +18,13 @@ public class Bool2Degree : IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        if ((bool)value)
+        if (System.Convert.ToDouble(value) == 180)
         {
-            return 0;
+            return true;
         }
         else
         {
-            return 180;
+            return false;
         }
     }
 }

@@ -92,17 +92,8 @@ public partial class App : Application
     {
         if (identity != null && identity.Verified)
         {
-            backendStatus.PropertyChanged += (s, e) =>
-            {
-                if (backendStatus.Status.Equals("Online") == false)
-                {
-                    MainThread.BeginInvokeOnMainThread(async () =>
-                    {
-                        await Current.MainPage.DisplayAlert(serviceTitle ?? "", serviceMessage ?? "", serviceAck ?? "");
-                        mqttConnection.WaitForUserDecision = false;
-                    });
-                }
-            };
+            backendStatus.PropertyChanged -= ProcessBackendStatusChange;
+            backendStatus.PropertyChanged += ProcessBackendStatusChange;
 
             var topics = new List<string> 
             { 
@@ -110,6 +101,18 @@ public partial class App : Application
             };
 
             mqttConnection.SubscribeToNewTopics(topics);
+        }
+    }
+
+    private void ProcessBackendStatusChange(object sender, PropertyChangedEventArgs e)
+    {
+        if (backendStatus.Status.Equals("Online") == false)
+        {
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                await Current.MainPage.DisplayAlert(serviceTitle ?? "", serviceMessage ?? "", serviceAck ?? "");
+                mqttConnection.WaitForUserDecision = false;
+            });
         }
     }
 
@@ -165,27 +168,30 @@ public partial class App : Application
                 });
             }
 
-            identity.PropertyChanged += (s, e) =>
+            identity.PropertyChanged -= ProcessIdentityChange;
+            identity.PropertyChanged += ProcessIdentityChange;
+        }
+    }
+
+    private void ProcessIdentityChange(object sender, PropertyChangedEventArgs e)
+    {
+        if (identity.Verified)
+        {
+            var topics = new List<string> { $"time/backend/{identity.CustomerId}" };
+            mqttConnection.SubscribeToNewTopics(topics);
+
+            MainThread.BeginInvokeOnMainThread(async () =>
             {
-                if (identity.Verified)
-                {
-                    var topics = new List<string> { $"time/backend/{identity.CustomerId}" };
-                    mqttConnection.SubscribeToNewTopics(topics);
+                await Shell.Current.GoToAsync("//TimePage");
+            });
+        }
 
-                    MainThread.BeginInvokeOnMainThread(async () =>
-                    {
-                        await Shell.Current.GoToAsync("//TimePage");
-                    });
-                }
-
-                if (!identity.Verified)
-                {
-                    MainThread.BeginInvokeOnMainThread(async () =>
-                    {
-                        await Shell.Current.GoToAsync("//IdentifyPage");
-                    });
-                }
-            };
+        if (!identity.Verified)
+        {
+            MainThread.BeginInvokeOnMainThread(async () =>
+            {
+                await Shell.Current.GoToAsync("//IdentifyPage");
+            });
         }
     }
 

@@ -51,7 +51,7 @@ namespace zendavio.time.ViewModels
         }
         private async void OpenConfirmationPage(string task)
         {
-            await Shell.Current.GoToAsync($"{nameof(BDEClockPage)}?{nameof(BDEClockViewModel.Param)}={task}");
+            await Shell.Current.GoToAsync($"{nameof(BDEClockPage)}?{nameof(BDEClockViewModel.Param)}={Uri.EscapeDataString(task)}");
         }
 
         public string BDETaskButtonImage

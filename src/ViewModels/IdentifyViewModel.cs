@@ -120,6 +120,7 @@ namespace zendavio.time.ViewModels
                 }
             }
             Identity = App.identity;
+            Identity.PropertyChanged -= OnIdentityChanged;
             Identity.PropertyChanged += OnIdentityChanged;
         }
 

@@ -59,6 +59,24 @@ namespace Microsoft.Maui.ApplicationModel
             return done.Task;
         }
 
+        public static Task InvokeOnMainThreadAsync(Func<Task> action)
+        {
+            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+            queue.Add(async () =>
+            {
+                try
+                {
+                    await action();
+                    done.SetResult();
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+            });
+            return done.Task;
+        }
+
         sealed class MainContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback callback, object state) => queue.Add(() => callback(state));

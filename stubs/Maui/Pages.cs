@@ -201,16 +201,16 @@ public class Shell : Page
 
     static IEnumerable<ShellContent> Contents(BaseShellItem tab) => tab as ShellSection is { } section ? section.Items : new[] { (ShellContent)tab };
 
-    /// <summary>Navigates on the main thread: "//Route" switches to a ShellContent, "Route?key=value" pushes
-    /// a registered page, ".." pops.</summary>
+    /// <summary>Navigates, as on a phone only from the main thread: "//Route" switches to a ShellContent,
+    /// "Route?key=value" pushes a registered page, ".." pops.</summary>
     public Task GoToAsync(string state)
     {
-        if (MainThread.IsMainThread)
+        if (!MainThread.IsMainThread)
         {
-            Navigate(state);
-            return Task.CompletedTask;
+            return Task.FromException(new InvalidOperationException("Shell navigation off the main thread"));
         }
-        return MainThread.InvokeOnMainThreadAsync(() => Navigate(state));
+        Navigate(state);
+        return Task.CompletedTask;
     }
 
     void Navigate(string state)

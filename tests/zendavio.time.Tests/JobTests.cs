@@ -76,6 +76,17 @@ public class JobTests
         (await AlertShown(networkTitle)).Answer(false);
         Assert.Contains("keine Verbindung", (await AlertShown("Gescheitert")).Message);
         await phone.StartBackend();
+
+        // the page has shown again since the start: one alert all the same
+        await phone.Settled();
+        await OnMain(() =>
+        {
+            identify.Token = "hoffmann01";
+            identify.SendToken.Execute(null);
+        });
+        (await AlertShown("Erfolgreich")).Answer(true);
+        await Task.Delay(300);
+        Assert.NotEqual("Erfolgreich", Alert.Current?.Title);
     }
 
     [Fact]
@@ -151,6 +162,11 @@ public class JobTests
         await WaitFor(() => CurrentPage is ClockPage);
         Assert.Equal(clockOut, ViewModel<ClockViewModel>().Type);
         await WaitFor(() => StoredBookings().Result.Any(b => b.Type == BookingModelType.End && b.State == BookingState.Created));
+        await WaitFor(() => CurrentPage is TimePage, 10);
+
+        // without a presumed status the clock page books a begin
+        await OnMain(() => Shell.Current.GoToAsync("ClockPage?Param={\"ReasonId\":0}"));
+        await WaitFor(() => StoredBookings().Result.Any(b => b.Type == BookingModelType.Begin && b.State == BookingState.Created));
 
         await OnMain(Connection.Start);
         await WaitFor(() => StoredBookings().Result.Count == 0);
@@ -186,9 +202,13 @@ public class JobTests
     [Fact]
     public async Task A_favourite_starts_and_ends_its_task_and_is_marked_while_active()
     {
-        await phone.RegisteredAs("schneider1");
+        await phone.RegisteredAs("hoffmann01");
         await GoTo("//BDEPage");
         var bde = ViewModel<BDEViewModel>();
+        Assert.True(bde.NoFavorites);
+        await phone.RegisteredAs("schneider1");
+        await GoTo("//BDEPage");
+        Assert.False(bde.NoFavorites);
         var wasActive = bde.FavCollection.Single(f => f.TaskTitle == "Verpackung").Active;
 
         await OnMain(() => bde.FavoriteTapped.Execute(bde.FavCollection.Single(f => f.TaskTitle == "Verpackung")));
@@ -222,7 +242,7 @@ public class JobTests
         await OnMain(() =>
         {
             custom.SelectedCostCenter = custom.CostCenters[0];
-            custom.Comment = "Kabel getauscht";
+            custom.Comment = "Kabel&Stecker=neu";
         });
         Assert.True(custom.ButtonEnabled);
 
@@ -230,7 +250,7 @@ public class JobTests
         await WaitFor(() => CurrentPage is BDEClockPage);
         await WaitFor(() => CurrentPage is BDEPage && bde.CustomTaskActive, 10);
         Assert.Contains("Fertigung", bde.CustomTaskTitle);
-        await WaitFor(() => phone.Log.Contains("\\\"TaskNotes\\\":\\\"Kabel getauscht\\\""));
+        await WaitFor(() => phone.Log.Contains("\\\"TaskNotes\\\":\\\"Kabel&Stecker=neu\\\""));
     }
 
     [Fact]
@@ -270,10 +290,20 @@ public class JobTests
     {
         await phone.RegisteredAs("becker2024");
         var time = ViewModel<TimeViewModel>();
+        for (var resumes = 0; resumes < 2; resumes++)
+        {
+            await OnMain(phone.App.SendSleep);
+            await OnMain(phone.App.SendResume);
+        }
+        await WaitFor(() => CurrentPage is TimePage && time.OnlineOption);
 
         await phone.Backend.SetBackendStatusAsync(815, "Wartung");
 
-        Assert.Equal(serviceMessage, (await AlertShown(serviceTitle)).Message);
+        var alert = await AlertShown(serviceTitle);
+        Assert.Equal(serviceMessage, alert.Message);
+        alert.Answer(true);
+        await Task.Delay(300);
+        Assert.NotEqual(serviceTitle, Alert.Current?.Title);
         await WaitFor(() => !time.OnlineOption);
         await phone.Backend.SetBackendStatusAsync(815, "Online");
         await WaitFor(() => time.OnlineOption);

@@ -27,7 +27,7 @@ public class RuleTests
         var saldo = new SaldoViewModel();
 
         Receive("{\"OnlineSaldo\":\"-1000:00\",\"Sum\":\"7:30\",\"Saldo\":\"1000:15\"}", $"time/saldo/{Device}");
-        Assert.Equal(">-999", saldo.FirstOrderSaldoInfo);
+        Assert.Equal("<-999", saldo.FirstOrderSaldoInfo);
         Assert.Equal($"{secondOrderSaldoTitel}: 7:30", saldo.SecondOrderSaldoDisplay);
         Assert.Equal(">999", saldo.ThirdOrderSaldoInfo);
 

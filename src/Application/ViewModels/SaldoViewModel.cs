@@ -164,7 +164,7 @@ namespace zendavio.time.ViewModels
                     }
                     else if (saldo < -999)
                     {
-                        newValue = ">-999";
+                        newValue = "<-999";
                     }
                     else
                     {
@@ -227,7 +227,7 @@ namespace zendavio.time.ViewModels
                     }
                     else if (saldo < -999)
                     {
-                        newValue = ">-999";
+                        newValue = "<-999";
                     }
                     else
                     {
@@ -236,7 +236,7 @@ namespace zendavio.time.ViewModels
                 }
                 else
                 {
-                    if (SaldoModel.SaldoInfoDic != null && SaldoModel.SaldoInfoDic.Count < 1)
+                    if (SaldoModel.SaldoInfoDic != null && SaldoModel.SaldoInfoDic.Count < 2)
                     {
                         newValue = string.Empty;
                     }
@@ -272,7 +272,7 @@ namespace zendavio.time.ViewModels
                     }
                     else if (saldo < -999)
                     {
-                        newValue = ">-999";
+                        newValue = "<-999";
                     }
                     else
                     {
@@ -281,7 +281,7 @@ namespace zendavio.time.ViewModels
                 }
                 else
                 {
-                    if (SaldoModel.SaldoInfoDic != null && SaldoModel.SaldoInfoDic.Count < 2)
+                    if (SaldoModel.SaldoInfoDic != null && SaldoModel.SaldoInfoDic.Count < 3)
                     {
                         newValue = string.Empty;
                     }

@@ -65,10 +65,7 @@ public class BDEClockViewModel : BaseViewModel
     internal void OnAppearing()
     {
         requestStatus = App.requestStatus;
-        requestStatus.PropertyChanged += (s, e) =>
-        {
-            Headline = Languages.clockConfirmed ?? "";
-        };
+        requestStatus.PropertyChanged += ProcessStatusConfirmation;
 
         mqttConnection = DependencyService.Get<MqttInstance>();
         ConnectionHandling();
@@ -81,6 +78,7 @@ public class BDEClockViewModel : BaseViewModel
 
     internal void OnDisappearing()
     {
+        requestStatus.PropertyChanged -= ProcessStatusConfirmation;
         mqttConnection.MqttHandler.PropertyChanged -= ProcessConnectionStatusChange;
         App.backendStatus.PropertyChanged -= ProcessConnectionStatusChange;
     }
@@ -90,7 +88,12 @@ public class BDEClockViewModel : BaseViewModel
         ConnectionHandling();
     }
 
-    void HandleBDE()
+    void ProcessStatusConfirmation(object sender, PropertyChangedEventArgs e)
+    {
+        Headline = Languages.clockConfirmed ?? "";
+    }
+
+    async void HandleBDE()
     {
         // Create a new BDE entry
         BookingModel booking = new BookingModel();
@@ -121,7 +124,7 @@ public class BDEClockViewModel : BaseViewModel
         Time = booking.TimeStamp.ToString("HH:mm:ss") + " |  " + booking.TimeStamp.ToString("ddd, dd.MM.yyyy");
 
         // save it to the db
-        SaveItToDB(booking);
+        await SaveItToDB(booking);
 
         if (online)
         {  
@@ -139,7 +142,7 @@ public class BDEClockViewModel : BaseViewModel
         pop = new System.Threading.Timer(HandleResponse, null, 5000, 0);
     }
 
-    private async void SaveItToDB(BookingModel booking)
+    private async Task SaveItToDB(BookingModel booking)
     {
         TimeDatabase database = new TimeDatabase();
         await database.SaveTimeBooking(booking);
@@ -155,7 +158,7 @@ public class BDEClockViewModel : BaseViewModel
         {
             try
             {
-                await Shell.Current.GoToAsync("..");
+                await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync(".."));
             }
             catch (Exception ex) { string message = ex.Message; Exception inner = ex.InnerException;}
         }
@@ -164,7 +167,7 @@ public class BDEClockViewModel : BaseViewModel
         {
             try
             {
-                await Shell.Current.GoToAsync("../..");
+                await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync("../.."));
             }
             catch (Exception ex) { string message = ex.Message; Exception inner = ex.InnerException;}
         

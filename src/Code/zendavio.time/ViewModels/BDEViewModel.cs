@@ -63,6 +63,10 @@ namespace zendavio.time.ViewModels
             {
                 NoFavorites = true;
             }
+            else
+            {
+                NoFavorites = false;
+            }
         }
         private async void DeterminBDEStatus()
         {

@@ -22,7 +22,7 @@ namespace zendavio.time.ViewModels
             }
         }
 
-        private string PresumedCurrentStatus { get; set; }
+        private string PresumedCurrentStatus { get; set; } = string.Empty;
 
         private int SelectedAbsentReason { get; set; }
 
@@ -36,7 +36,7 @@ namespace zendavio.time.ViewModels
         internal void OnAppearing()
         {
             requestStatus = App.requestStatus;
-            requestStatus.PropertyChanged += (s, e) => Headline = Resources.Languages.Languages.clockConfirmed ?? "";
+            requestStatus.PropertyChanged += ProcessStatusConfirmation;
             mqttConnection = DependencyService.Get<MqttInstance>();
             this.ConnectionHandling();
             mqttConnection.MqttHandler.PropertyChanged += ProcessConnectionStatusChange;
@@ -46,8 +46,14 @@ namespace zendavio.time.ViewModels
 
         internal void OnDisappearing()
         {
+            requestStatus.PropertyChanged -= ProcessStatusConfirmation;
             mqttConnection.MqttHandler.PropertyChanged -= ProcessConnectionStatusChange;
             App.backendStatus.PropertyChanged -= ProcessConnectionStatusChange;
+        }
+
+        private void ProcessStatusConfirmation(object? sender, PropertyChangedEventArgs e)
+        {
+            Headline = Resources.Languages.Languages.clockConfirmed ?? "";
         }
 
         private void ProcessConnectionStatusChange(object? sender, PropertyChangedEventArgs e)
@@ -163,7 +169,7 @@ namespace zendavio.time.ViewModels
             pop.Dispose();
             try
             {
-                await Shell.Current.GoToAsync("..");
+                await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync(".."));
             }
             catch (Exception e)
             {
