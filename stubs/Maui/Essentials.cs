@@ -41,23 +41,11 @@ namespace Microsoft.Maui.ApplicationModel
             queue.Add(action);
         }
 
-        public static Task InvokeOnMainThreadAsync(Action action)
+        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() =>
         {
-            var done = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
-            queue.Add(() =>
-            {
-                try
-                {
-                    action();
-                    done.SetResult();
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task;
-        }
+            action();
+            return Task.CompletedTask;
+        });
 
         public static Task InvokeOnMainThreadAsync(Func<Task> action)
         {
