@@ -85,7 +85,7 @@ public class Handler : INotifyPropertyChanged
     public void ConnectAndSubscribe()
     {
         MqttClientConnectionState = MqttClientConnectionStateEnum.IsConnecting;
-        while (uID.Equals((string)null))
+        while (uID.Equals(null))
         {
             GetUidFromUniqueHandler();
         }
@@ -207,7 +207,7 @@ public class Handler : INotifyPropertyChanged
                 {
                     client.Subscribe(new[] { topic }, new[] { (byte)2 });
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -221,7 +221,7 @@ public class Handler : INotifyPropertyChanged
         {
             GetCertificates("ca20241014.crt", "timeapp20241014.p12", "<CERTIFICATE_PASSWORD>");
         }
-        catch (Exception e)
+        catch (Exception)
         {
             return;
         }

@@ -160,7 +160,7 @@ public class BDEClockViewModel : BaseViewModel
             {
                 await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync(".."));
             }
-            catch (Exception ex) { string message = ex.Message; Exception inner = ex.InnerException;}
+            catch (Exception) { }
         }
         
         if (task.Type.Equals(TaskModelType.Custom))
@@ -169,7 +169,7 @@ public class BDEClockViewModel : BaseViewModel
             {
                 await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync("../.."));
             }
-            catch (Exception ex) { string message = ex.Message; Exception inner = ex.InnerException;}
+            catch (Exception) { }
         
         }
     }

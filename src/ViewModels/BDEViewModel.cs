@@ -218,10 +218,7 @@ namespace zendavio.time.ViewModels
 
         private async void OpenConfirmationPage(TaskModel task)
         {
-            object[] args = new object[2];
-            args[0] = "BDEClockPage";
-            args[1] = "Param";
-            await Shell.Current.GoToAsync($"{args[0]}?{args[1]}={JsonConvert.SerializeObject(task)}");
+            await Shell.Current.GoToAsync($"{nameof(Views.BDEClockPage)}?{nameof(BDEClockViewModel.Param)}={JsonConvert.SerializeObject(task)}");
         }
 
         private async void OpenCustomTaskPage()

@@ -61,8 +61,7 @@ namespace zendavio.time.ViewModels
                     string tmpOrderTitel = projectDetails["OrderTitel"] != null ? projectDetails["OrderTitel"].ToString() : noInfo;
                     if (tmpOrderTitel.Length > 19)
                     {
-                        var tmpOrderTitel2 = tmpOrderTitel.Substring(0, 18);
-                        this.OrderTitel = tmpOrderTitel2+".";
+                        this.OrderTitel = tmpOrderTitel.Substring(0, 18) + ".";
                     }
                     else if (string.IsNullOrWhiteSpace(tmpOrderTitel))
                     {
@@ -79,8 +78,7 @@ namespace zendavio.time.ViewModels
                     var tmpCostCenterTitel = projectDetails["CostCenterTitel"] != null ? projectDetails["CostCenterTitel"].ToString() : noInfo;
                     if (tmpCostCenterTitel.Length > 19)
                     {
-                        var tmpCostCenterTitel2 = tmpCostCenterTitel.Substring(0, 18);
-                        this.CostCenterTitel = tmpCostCenterTitel2 + ".";
+                        this.CostCenterTitel = tmpCostCenterTitel.Substring(0, 18) + ".";
                     }
                     else if (string.IsNullOrWhiteSpace(tmpCostCenterTitel))
                     {

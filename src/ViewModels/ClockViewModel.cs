@@ -171,10 +171,8 @@ namespace zendavio.time.ViewModels
             {
                 await MainThread.InvokeOnMainThreadAsync(() => Shell.Current.GoToAsync(".."));
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var msg = e.Message;
-                var innerMsg = e.InnerException;
             }
         }
 
