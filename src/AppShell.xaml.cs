@@ -12,13 +12,13 @@ namespace zendavio.time
         {
             InitializeComponent();
             App.config.PropertyChanged += Config_PropertyChanged;
-            App.requestStatus.PropertyChanged += Saldo_PropertyChanged;
+            App.requestStatus.PropertyChanged += RequestStatus_PropertyChanged;
             Routing.RegisterRoute(nameof(ClockPage), typeof(ClockPage));
             Routing.RegisterRoute(nameof(BDEClockPage), typeof(BDEClockPage));
             Routing.RegisterRoute(nameof(CustomBDEPage), typeof(CustomBDEPage));
         }
 
-        private void Saldo_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        private void RequestStatus_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (!App.requestStatus.Status.Equals(RequestStatusEnum.ClockedIn.ToString()))
             {

@@ -191,10 +191,10 @@ namespace zendavio.time.Data
             }
         }
 
-        public async Task<int> DeleteNoteAsync(BookingModel note)
+        public async Task<int> DeleteTimeBooking(BookingModel booking)
         {
             var database = await GetDatabaseConnection<BookingModel>().ConfigureAwait(false);
-            return await database.DeleteAsync(note);
+            return await database.DeleteAsync(booking);
         }
 
         public async Task<int> ClearDBTables()

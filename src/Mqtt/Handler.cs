@@ -65,7 +65,7 @@ public class Handler : INotifyPropertyChanged
         MqttClientConnectionState = MqttClientConnectionStateEnum.Undefined;
     }
 
-    private void GetUidFromUniqueHandler()
+    private void GetUidFromDatabase()
     {
         IdentifyModel last = null;
         foreach (var id in Task.Run(async () => await tdb.GetIdentifyData()).Result)
@@ -87,7 +87,7 @@ public class Handler : INotifyPropertyChanged
         MqttClientConnectionState = MqttClientConnectionStateEnum.IsConnecting;
         while (uID.Equals(null))
         {
-            GetUidFromUniqueHandler();
+            GetUidFromDatabase();
         }
 
         if (client == null)
@@ -216,7 +216,7 @@ public class Handler : INotifyPropertyChanged
 
     private void MqttInit()
     {
-        GetUidFromUniqueHandler();
+        GetUidFromDatabase();
         try
         {
             GetCertificates("ca20241014.crt", "timeapp20241014.p12", "<CERTIFICATE_PASSWORD>");

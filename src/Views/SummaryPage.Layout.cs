@@ -1,4 +1,3 @@
-#pragma warning disable
 using CommunityToolkit.Maui.Converters;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui;
@@ -11,7 +10,6 @@ namespace zendavio.time.Views
 {
     public partial class SummaryPage : ContentPage
     {
-        [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
         void InitializeComponent()
         {
             Shell.SetNavBarIsVisible(this, false);
@@ -256,9 +254,9 @@ namespace zendavio.time.Views
 
             ViewCell CreateBookingCell(double? fontSize)
             {
-                var number = new Label { HorizontalTextAlignment = TextAlignment.Start, VerticalOptions = LayoutOptions.Center };
-                number.SetBinding(Label.TextProperty, new Binding("Time"));
-                Grid.SetColumn(number, 0);
+                var time = new Label { HorizontalTextAlignment = TextAlignment.Start, VerticalOptions = LayoutOptions.Center };
+                time.SetBinding(Label.TextProperty, new Binding("Time"));
+                Grid.SetColumn(time, 0);
 
                 var description = new Label { HorizontalTextAlignment = TextAlignment.End, VerticalOptions = LayoutOptions.Center };
                 description.SetBinding(Label.TextProperty, new Binding("TypeDeclaration"));
@@ -266,7 +264,7 @@ namespace zendavio.time.Views
 
                 if (fontSize.HasValue)
                 {
-                    number.FontSize = fontSize.Value;
+                    time.FontSize = fontSize.Value;
                     description.FontSize = fontSize.Value;
                 }
 
@@ -284,7 +282,7 @@ namespace zendavio.time.Views
                 var content = new Grid
                 {
                     ColumnDefinitions = { new ColumnDefinition { Width = new GridLength(100) }, new ColumnDefinition() },
-                    Children = { number, description, separator }
+                    Children = { time, description, separator }
                 };
                 content.SetBinding(View.MarginProperty, new Binding("BP") { Converter = new BooleanToThicknessConverter() });
                 var commentTap = new TapGestureRecognizer();
@@ -312,4 +310,3 @@ namespace zendavio.time.Views
         }
     }
 }
-#pragma warning restore

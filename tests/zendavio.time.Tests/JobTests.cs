@@ -282,7 +282,7 @@ public class JobTests
         await WaitFor(() => summary.TimeInfo == timeInfoHeadlineOffline && summary.TimeBookings.Count == 1 && summary.BdeIsEmpty);
         Assert.Equal(stored.ID, summary.TimeBookings[0].Booking.ID);
         new MessageReceiver().ReceiveMqttMessage("{\"Status\":\"Online\"}", "time/backend/4711", device);
-        await new TimeDatabase().DeleteNoteAsync(stored);
+        await new TimeDatabase().DeleteTimeBooking(stored);
     }
 
     [Fact]

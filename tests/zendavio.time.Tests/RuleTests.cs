@@ -51,7 +51,7 @@ public class RuleTests
         Receive($"{{\"BookingReceipts\":[{{\"ID\":{receipted.ID}}}]}}", $"time/clock/{Device}");
 
         Assert.Equal(new[] { kept.ID }, (await tdb.GetTimeBookings()).Select(b => b.ID));
-        await tdb.DeleteNoteAsync(kept);
+        await tdb.DeleteTimeBooking(kept);
     }
 
     [Fact]
